@@ -79,8 +79,9 @@ public class AudioContainer : MonoBehaviour {
 		else
 			lengthOfSquare = 16;
 		
-		// Rows are appended, never cleared, so only the first lengthOfSquare rows of the latest
-		// roll are read by the step counter.
+		// Each roll replaces the pattern, and the step counter starts again at its first row.
+		sequence.Clear();
+		timer_ = 0;
 		for(int i = 0; i < lengthOfSquare; i ++)
 		{
 			bool[] _temp = {false, false, false, false};

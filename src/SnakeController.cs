@@ -119,14 +119,13 @@ public class SnakeController : MonoBehaviour {
 			}
 
 			// A new segment starts on the tail cell and separates on the next move.
-			PointsMap.ForEach(point => {
+			// Iterates a copy, since the eaten point leaves PointsMap and the next one joins it.
+			new List<GameObject>(PointsMap).ForEach(point => {
 				if(point.transform.localPosition == headPos)
 				{
 					//collected
 					Destroy(point);
 					onPointPickedUp();
-					// Removing from PointsMap inside its own ForEach makes the list call throw
-					// once the loop continues.
 					PointsMap.Remove(point);
 					SpawnPoint();
 					onAction(1);
