@@ -15,7 +15,7 @@ namespace UnityEngine
 	/// </summary>
 	public static class Engine
 	{
-		public static List<GameObject> objects = new List<GameObject>();
+		internal static List<GameObject> objects = new List<GameObject>();
 		static double time;
 
 		public static void NewScene()
@@ -142,7 +142,7 @@ namespace UnityEngine
 			Engine.objects.Add(this);
 		}
 
-		public bool activeInHierarchy
+		internal bool activeInHierarchy
 		{
 			get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
 		}
