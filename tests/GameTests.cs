@@ -61,15 +61,20 @@ public class GameTests
 		Place(corner);
 	}
 
-	void Lose(int points)
+	// Plays, eats, and runs into the left wall with the point near the path, so that the drone sounds.
+	void HitTheWall(int points)
 	{
 		Play();
 		for(int i = 0; i < points; i++)
 			Eat();
-		// Near the path, so that the drone sounds at the defeat.
 		Place(new Vector3(-4, 0, 1));
 		for(int i = 0; i < 9 && Head.x > -5; i++)
 			Move();
+	}
+
+	void Lose(int points)
+	{
+		HitTheWall(points);
 		h.Wait(3.6f);
 	}
 
@@ -128,10 +133,7 @@ public class GameTests
 	[Fact]
 	public void LeavingTheGridFlingsTheHeadAndKeepsTheBestScore()
 	{
-		Play();
-		Eat();
-		for(int i = 0; i < 9 && Head.x > -5; i++)
-			Move();
+		HitTheWall(1);
 		Rigidbody flung = h.snake.Body[0].GetComponent<SegmentController>().cube.GetComponent<Rigidbody>();
 		Assert.Equal(new Vector3(-100, 0, 0), flung.force);
 		h.Wait(2.45f);
