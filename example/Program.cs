@@ -112,8 +112,8 @@ public class Host
 	// A finger down on the stick for one frame, lifted on the next.
 	public void Drag(string side)
 	{
-		Input.mousePosition = stick.transform.position + sides[side];
-		Touch touch = new Touch { phase = TouchPhase.Began, position = new Vector2(Input.mousePosition.x, Input.mousePosition.y) };
+		Vector3 finger = stick.transform.position + sides[side];
+		Touch touch = new Touch { phase = TouchPhase.Began, position = new Vector2(finger.x, finger.y) };
 		Input.touches = new Touch[] { touch };
 		Frame();
 		touch.phase = TouchPhase.Ended;

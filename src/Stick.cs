@@ -15,6 +15,10 @@ public class Stick : MonoBehaviour
 
 	bool touch;
 
+	// The finger that holds the stick, and where it is.
+	int fingerId;
+	Vector3 pointer;
+
 	float radius;
 
 	int lastDirection_id = -1;
@@ -48,14 +52,19 @@ public class Stick : MonoBehaviour
 					RaycastHit2D hitInformation = Physics2D.Raycast(touchPos, Vector2.zero);
 					
 					if (hitInformation.collider != null)
+					{
 						touch = true;
+						fingerId = currentTouch.fingerId;
+					}
 					
 				}
-				else if(currentTouch.phase == TouchPhase.Ended)
+				else if((currentTouch.phase == TouchPhase.Ended || currentTouch.phase == TouchPhase.Canceled) && currentTouch.fingerId == fingerId)
 				{
 					touch = false;
 					front.transform.localPosition = Vector3.zero;
 				}
+				if(currentTouch.fingerId == fingerId)
+					pointer = currentTouch.position;
 
 			}
 		}
@@ -65,9 +74,9 @@ public class Stick : MonoBehaviour
 		if (touch)
 		{
 			// x, y are the pointer offset rescaled to length radius, the clamped knob position.
-			float a = Vector3.Distance (Input.mousePosition, front.transform.parent.position);
-			float y = radius * (Input.mousePosition.y - front.transform.parent.position.y) / a;
-			float x = radius * (Input.mousePosition.x - front.transform.parent.position.x) / a;
+			float a = Vector3.Distance (pointer, front.transform.parent.position);
+			float y = radius * (pointer.y - front.transform.parent.position.y) / a;
+			float x = radius * (pointer.x - front.transform.parent.position.x) / a;
 			float angle;
 
 			if (y > 0) {
@@ -75,17 +84,17 @@ public class Stick : MonoBehaviour
 			} else
 				angle = 360 - Vector2.Angle (Vector2.right, new Vector2 (x, y));
 
-			// Shifted by 90 so 90-180 degrees gives 0; 45 degrees gives -1, mapped to +x by the
-			// fallback.
-			int dir_id = Mathf.FloorToInt ((angle - 90) / 90);
+			// Shifted by 45 so each direction takes the 90 degrees centred on its axis: 45-135 gives 0;
+			// below 45 gives -1 and from 315 gives 3, both mapped to +x by the fallback.
+			int dir_id = Mathf.FloorToInt ((angle - 45) / 90);
 
 			onAngleChanged (idToDirection (dir_id));
 
 			lastDirection_id = dir_id;
 
-			if (Vector3.Distance (Input.mousePosition, front.transform.parent.position) < radius)
+			if (Vector3.Distance (pointer, front.transform.parent.position) < radius)
 			{
-				front.transform.position = Input.mousePosition;
+				front.transform.position = pointer;
 			} else
 				front.transform.position = new Vector3 (x, y, 0) + front.transform.parent.position;
 		}

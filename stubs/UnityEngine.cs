@@ -23,7 +23,6 @@ namespace UnityEngine
 			objects.Clear();
 			time = Time.time = 0;
 			Input.touches = new Touch[0];
-			Input.mousePosition = Vector3.zero;
 			AudioSource.started.Clear();
 		}
 
@@ -301,6 +300,8 @@ namespace UnityEngine
 			this.y = y;
 		}
 
+		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
+
 		public static Vector2 zero { get { return new Vector2(0, 0); } }
 		public static Vector2 right { get { return new Vector2(1, 0); } }
 
@@ -412,7 +413,6 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static Touch[] touches = new Touch[0];
-		public static Vector3 mousePosition;
 
 		public static int touchCount { get { return touches.Length; } }
 
@@ -424,11 +424,12 @@ namespace UnityEngine
 
 	public struct Touch
 	{
+		public int fingerId;
 		public TouchPhase phase;
 		public Vector2 position;
 	}
 
-	public enum TouchPhase { Began, Ended }
+	public enum TouchPhase { Began, Moved, Ended, Canceled }
 
 	public static class Screen
 	{
