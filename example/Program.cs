@@ -109,11 +109,17 @@ public class Host
 			Frame();
 	}
 
+	// A finger on the screen at an offset from the stick's centre.
+	public Touch Finger(int id, TouchPhase phase, Vector3 offset)
+	{
+		Vector3 p = stick.transform.position + offset;
+		return new Touch { fingerId = id, phase = phase, position = new Vector2(p.x, p.y) };
+	}
+
 	// A finger down on the stick for one frame, lifted on the next.
 	public void Drag(string side)
 	{
-		Vector3 finger = stick.transform.position + sides[side];
-		Touch touch = new Touch { phase = TouchPhase.Began, position = new Vector2(finger.x, finger.y) };
+		Touch touch = Finger(0, TouchPhase.Began, sides[side]);
 		Input.touches = new Touch[] { touch };
 		Frame();
 		touch.phase = TouchPhase.Ended;

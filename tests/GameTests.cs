@@ -90,13 +90,6 @@ public class GameTests
 		return UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(s => s.clip == h.audio.clips[id]);
 	}
 
-	// A finger on the screen at an offset from the stick's centre.
-	Touch Finger(int id, TouchPhase phase, Vector3 offset)
-	{
-		Vector3 p = h.stick.transform.position + offset;
-		return new Touch { fingerId = id, phase = phase, position = new Vector2(p.x, p.y) };
-	}
-
 	void Touches(params Touch[] fingers)
 	{
 		Input.touches = fingers;
@@ -135,12 +128,12 @@ public class GameTests
 	{
 		Play();
 		Vector3 away = new Vector3(0, -250, 0), nearUp = new Vector3(20, 60, 0), nearRight = new Vector3(60, -20, 0);
-		Touches(Finger(0, TouchPhase.Began, away));
-		Touches(Finger(0, TouchPhase.Moved, away), Finger(1, TouchPhase.Began, nearUp));
-		Input.touches = new[] { Finger(0, TouchPhase.Moved, away), Finger(1, TouchPhase.Moved, nearUp) };
+		Touches(h.Finger(0, TouchPhase.Began, away));
+		Touches(h.Finger(0, TouchPhase.Moved, away), h.Finger(1, TouchPhase.Began, nearUp));
+		Input.touches = new[] { h.Finger(0, TouchPhase.Moved, away), h.Finger(1, TouchPhase.Moved, nearUp) };
 		Assert.Equal(Vector3.forward, Move());
-		Touches(Finger(0, TouchPhase.Ended, away), Finger(1, TouchPhase.Moved, nearRight));
-		Input.touches = new[] { Finger(1, TouchPhase.Moved, nearRight) };
+		Touches(h.Finger(0, TouchPhase.Ended, away), h.Finger(1, TouchPhase.Moved, nearRight));
+		Input.touches = new[] { h.Finger(1, TouchPhase.Moved, nearRight) };
 		Assert.Equal(new Vector3(1, 0, 0), Move());
 	}
 
