@@ -44,12 +44,12 @@ public class AudioContainer : MonoBehaviour {
 		// One pooled AudioSource per clip so clips can play, stop and overlap independently.
 		for(int i = 0; i < clips.Length; i ++)
 		{
-			GameObject new_src = (GameObject)Instantiate(sourcePrefab);
+			GameObject new_src = Instantiate(sourcePrefab);
 			new_src.transform.SetParent(this.transform, false);
-			AudioSource _temp = new_src.GetComponent<AudioSource>();
-			_temp.clip = clips[i];
+			AudioSource source = new_src.GetComponent<AudioSource>();
+			source.clip = clips[i];
 
-			sources.Add(_temp);
+			sources.Add(source);
 		}
 
 		snakeController.onAction += onAction_;
@@ -84,13 +84,13 @@ public class AudioContainer : MonoBehaviour {
 		timer_ = 0;
 		for(int i = 0; i < lengthOfSquare; i ++)
 		{
-			bool[] _temp = {false, false, false, false};
+			bool[] row = {false, false, false, false};
 			for(int j = 0; j < 4; j ++)
 			{
 				// Inner Range picks 2 or 3, so each sixteenth is on with chance 1/2 or 1/3.
-				_temp[j] = UnityEngine.Random.Range(0, UnityEngine.Random.Range(2, 4)) == 0 ? true : false;
+				row[j] = UnityEngine.Random.Range(0, UnityEngine.Random.Range(2, 4)) == 0 ? true : false;
 			}
-			sequence.Add(_temp);
+			sequence.Add(row);
 		}
 
 		if(UnityEngine.Random.value < 0.4f)
@@ -171,8 +171,8 @@ public class AudioContainer : MonoBehaviour {
 				playClipScheduledEnd(8);
 			else if(chordStyle == 3)
 			{
-				int[] test = {8, 17};
-				StartCoroutine(playChordSeq(test));
+				int[] chord = {8, 17};
+				StartCoroutine(playChordSeq(chord));
 			}
 			else if(chordStyle == 4)
 				playClipScheduledEnd(18);
@@ -187,15 +187,15 @@ public class AudioContainer : MonoBehaviour {
 				playClipScheduledEnd(3);
 			else if(chordStyle == 2)
 			{
-				int[] test = {9, 10, 11};
-				StartCoroutine(playChordSeq(test));
+				int[] chord = {9, 10, 11};
+				StartCoroutine(playChordSeq(chord));
 			}
 			else if(chordStyle == 3)
 				playClipScheduledEnd(2);
 			else if(chordStyle == 4)
 			{
-				int[] test = {7, 8, 16, 17};
-				StartCoroutine(playChordSeq(test));
+				int[] chord = {7, 8, 16, 17};
+				StartCoroutine(playChordSeq(chord));
 			}
 
 		}
@@ -209,17 +209,17 @@ public class AudioContainer : MonoBehaviour {
 	{
 		// Always uses the first pattern row; steps that are off there trigger the next chord note,
 		// cycling through ids.
-		bool[] _temp = sequence[0];
-		for (int i = 0; i < _temp.Length; ++i)
+		bool[] row = sequence[0];
+		for (int i = 0; i < row.Length; ++i)
 		{
 			int v = i%ids.Length;
-			if (!_temp[i])
+			if (!row[i])
 			{
 				sources[ids[v]].Stop();
 				sources[ids[v]].Play();
 			}
 			yield return new WaitForSeconds(bpm_delay/4);
-			if (!_temp[i])
+			if (!row[i])
 				sources[ids[v]].Stop();
 			
 		}
@@ -227,10 +227,10 @@ public class AudioContainer : MonoBehaviour {
 
 	IEnumerator playKicksSeq()
 	{
-		bool[] _temp = sequence[timer_];
-		for (int i = 0; i < _temp.Length; ++i)
+		bool[] row = sequence[timer_];
+		for (int i = 0; i < row.Length; ++i)
 		{
-			if (_temp[i])
+			if (row[i])
 				playClip(1);
 			yield return new WaitForSeconds(bpm_delay/4);
 		}
