@@ -246,9 +246,9 @@ public class SnakeController : MonoBehaviour {
 			{
 				Direction = dir;
 				stepOnDirectionPassed = false;
-				float _ = Vector3.Angle(dir, Vector3.forward)%180;
+				float axisAngle = Vector3.Angle(dir, Vector3.forward)%180;
 				// 90 means an x-axis direction, which sends action 2; z-axis sends 3.
-				if(Mathf.RoundToInt(_) == 90)
+				if(Mathf.RoundToInt(axisAngle) == 90)
 					justRotated = 2;
 				else justRotated = 3;
 			}

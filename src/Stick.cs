@@ -74,9 +74,9 @@ public class Stick : MonoBehaviour
 		if (touch)
 		{
 			// x, y are the pointer offset rescaled to length radius, the clamped knob position.
-			float a = Vector3.Distance (pointer, front.transform.parent.position);
-			float y = radius * (pointer.y - front.transform.parent.position.y) / a;
-			float x = radius * (pointer.x - front.transform.parent.position.x) / a;
+			float distance = Vector3.Distance (pointer, front.transform.parent.position);
+			float y = radius * (pointer.y - front.transform.parent.position.y) / distance;
+			float x = radius * (pointer.x - front.transform.parent.position.x) / distance;
 			float angle;
 
 			if (y > 0) {
